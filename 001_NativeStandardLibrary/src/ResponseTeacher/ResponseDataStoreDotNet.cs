@@ -1,0 +1,567 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
+using System.IO;
+
+namespace ResponseTeacher
+{
+    /// <summary>
+    /// Holds only one open SQLite connection at a time. Calling a method with a different database
+    /// file closes the current connection and opens one on that file, so alternating between files
+    /// reopens each time.
+    /// </summary>
+    public class ResponseDataStoreDotNet
+    {
+        private SQLiteConnection m_connection;
+        private string m_databaseDir;
+        /// <summary>
+        /// File name of the open connection, relative to m_databaseDir. An empty value forces the
+        /// next query to reconnect.
+        /// </summary>
+        private string m_currentDB;
+
+        public ResponseDataStoreDotNet(string dir)
+        {
+            m_connection = null;
+            m_currentDB = "";
+            m_databaseDir = dir;
+        }
+
+        public ResponseDataStoreDotNet()
+        {
+            m_connection = null;
+            m_currentDB = "";
+            m_databaseDir = "";
+        }
+
+        /// <summary>
+        /// Clearing m_currentDB makes the next call open a file in the new directory, even when the
+        /// file name is the same. The old connection is not closed here.
+        /// </summary>
+        public void SetDatabaseDirectory(string dir)
+        {
+            m_databaseDir = dir;
+            m_currentDB = "";
+        }
+
+        /// <summary>
+        /// The connection object is kept after Close. Clearing m_currentDB makes the next query
+        /// open a fresh one.
+        /// </summary>
+        public void CloseConnection()
+        {
+            SQLiteConnection sqliteConnection = m_connection;
+            if (sqliteConnection != null)
+            {
+                sqliteConnection.Close();
+                m_currentDB = "";
+            }
+        }
+
+        public unsafe string GetVersion()
+        {
+            string sql = new string((char*)Module1.ud);
+            // Throws if the query fails (null table), returns no rows, or the first column is not
+            // a string.
+            return (string)GetQueryResults(sql, "index.db").Rows[0].ItemArray[0];
+        }
+
+        public unsafe DataTable GetAllCountries()
+        {
+            string sql = new string((char*)Module1.uc);
+            return GetQueryResults(sql, "index.db");
+        }
+
+        public unsafe DataTable GetCountryId(string countryCode)
+        {
+            string sql = new string((char*)Module1.ub);
+            sql = sql.Replace("%s", EscapeSqlValue(countryCode));
+            return GetQueryResults(sql, "index.db");
+        }
+
+        public unsafe DataTable GetAuthorityBasedOnCountryID(string countryID)
+        {
+            string sql = new string((char*)Module1.ua);
+            sql = sql.Replace("%s", EscapeSqlValue(countryID));
+            return GetQueryResults(sql, "index.db");
+        }
+
+        /// <summary>
+        /// Replaces only the first two "%s" in template order, countryID then authorityName. Any
+        /// later "%s" gets authorityName again.
+        /// </summary>
+        public unsafe DataTable GetCurriculumBasedOnCountryIDAuthorityName(string countryID, string authorityName)
+        {
+            string template = new string((char*)Module1.tz);
+            string sql = "";
+            int argumentIndex = 0;
+            int i = 0;
+            while (i < template.Length)
+            {
+                if (i < template.Length - 1 && template[i] == '%' && template[i + 1] == 's')
+                {
+                    if (argumentIndex == 0)
+                    {
+                        sql += EscapeSqlValue(countryID);
+                    }
+                    else
+                    {
+                        sql += EscapeSqlValue(authorityName);
+                    }
+                    argumentIndex++;
+                    // Skips the 's' of the placeholder, together with the i++ that follows.
+                    i++;
+                }
+                else
+                {
+                    sql += template[i];
+                }
+                i++;
+            }
+            return GetQueryResults(sql, "index.db");
+        }
+
+        public unsafe DataTable GetAllGrades(string database)
+        {
+            string sql = new string((char*)Module1.ty);
+            return GetQueryResults(sql, database);
+        }
+
+        /// <summary>
+        /// Runs in two passes. First it gets comma-separated subject lists for the grades, then it
+        /// merges them into one distinct list and queries with that.
+        /// </summary>
+        public unsafe DataTable GetAllSubjects(string database, string gradeIntSet)
+        {
+            string sql = new string((char*)Module1.tw);
+            // Only quotes are doubled. The comma-separated set is inserted into the SQL as is, so
+            // the template decides how it is read.
+            sql = sql.Replace("%s", EscapeSqlValue(gradeIntSet));
+            // A failed query returns null, so Rows here would throw.
+            DataTable queryResults = GetQueryResults(sql, database);
+            List<string> list = new List<string>();
+            int rowIndex = 0;
+            if (queryResults.Rows.Count > 0)
+            {
+                do
+                {
+                    string[] array = ((string)queryResults.Rows[rowIndex].ItemArray[0]).Split(new char[] { ',' });
+                    int i = 0;
+                    if (array.Length > 0)
+                    {
+                        do
+                        {
+                            string subject = array[i];
+                            // Empty entries, such as from "a,,b" or a trailing comma, are dropped.
+                            // Duplicates keep their first position.
+                            if (subject.Length > 0 && !list.Contains(subject))
+                            {
+                                list.Add(subject);
+                            }
+                            i++;
+                        }
+                        while (i < array.Length);
+                    }
+                    rowIndex++;
+                }
+                while (rowIndex < queryResults.Rows.Count);
+            }
+            // Example: rows "1,2" and "2,3," give "1,2,3". No rows give an empty string.
+            string subjectList = "";
+            int listIndex = 0;
+            if (list.Count > 0)
+            {
+                do
+                {
+                    subjectList += list[listIndex];
+                    if (listIndex < list.Count - 1)
+                    {
+                        subjectList += ",";
+                    }
+                    listIndex++;
+                }
+                while (listIndex < list.Count);
+            }
+            string subjectSql = new string((char*)Module1.tv);
+            subjectSql = subjectSql.Replace("%s", EscapeSqlValue(subjectList));
+            return GetQueryResults(subjectSql, database);
+        }
+
+        public unsafe DataTable GetAllSubjects(string database)
+        {
+            string sql = new string((char*)Module1.tx);
+            return GetQueryResults(sql, database);
+        }
+
+        public unsafe DataTable GetAllExtensionCateogries()
+        {
+            string sql = new string((char*)Module1.tu);
+            return GetQueryResults(sql, "extension.db");
+        }
+
+        public unsafe DataTable GetTagsBasedOnCategoryID(string categoryID)
+        {
+            string sql = new string((char*)Module1.tt);
+            sql = sql.Replace("%s", EscapeSqlValue(categoryID));
+            return GetQueryResults(sql, "extension.db");
+        }
+
+        /// <summary>
+        /// Fills placeholders in the order maxGrade, minGrade, subjectIDList. Any fourth or later
+        /// "%s" is removed and nothing is put in its place.
+        /// </summary>
+        public unsafe DataTable GetStandardsOnSubjects(string database, string maxGrade, string minGrade, string subjectIDList)
+        {
+            string template = new string((char*)Module1.tq);
+            string sql = "";
+            int argumentIndex = 0;
+            int i = 0;
+            while (i < template.Length)
+            {
+                if (i < template.Length - 1 && template[i] == '%' && template[i + 1] == 's')
+                {
+                    if (argumentIndex == 0)
+                    {
+                        sql += EscapeSqlValue(maxGrade);
+                    }
+                    else if (argumentIndex == 1)
+                    {
+                        sql += EscapeSqlValue(minGrade);
+                    }
+                    else if (argumentIndex == 2)
+                    {
+                        sql += EscapeSqlValue(subjectIDList);
+                    }
+                    argumentIndex++;
+                    i++;
+                }
+                else
+                {
+                    sql += template[i];
+                }
+                i++;
+            }
+            return GetQueryResults(sql, database);
+        }
+
+        /// <summary>
+        /// Runs four statements in order and stops at the first failure. The first and last (tp and
+        /// to) wrap the middle ones, the same pair as in SaveMetaDataTags and CreateDbTable.
+        /// </summary>
+        public unsafe bool CreateCustomTagsTable()
+        {
+            string sql = new string((char*)Module1.tp);
+            if (!ExecSQL(sql, "customtags.db"))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.tn);
+            if (!ExecSQL(sql, "customtags.db"))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.tm);
+            if (!ExecSQL(sql, "customtags.db"))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.to);
+            if (ExecSQL(sql, "customtags.db"))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The template takes description first and id second, which is the reverse of the
+        /// parameter order.
+        /// </summary>
+        public unsafe bool UpdateCustomTag(string id, string description)
+        {
+            string template = new string((char*)Module1.tk);
+            string sql = "";
+            int argumentIndex = 0;
+            int i = 0;
+            while (i < template.Length)
+            {
+                if (i < template.Length - 1 && template[i] == '%' && template[i + 1] == 's')
+                {
+                    if (argumentIndex == 0)
+                    {
+                        sql += EscapeSqlValue(description);
+                    }
+                    else
+                    {
+                        sql += EscapeSqlValue(id);
+                    }
+                    argumentIndex++;
+                    i++;
+                }
+                else
+                {
+                    sql += template[i];
+                }
+                i++;
+            }
+            return ExecSQL(sql, "customtags.db");
+        }
+
+        public unsafe bool DeleteCustomTag(string idset)
+        {
+            string sql = new string((char*)Module1.tj);
+            return ExecSQL(sql.Replace("%s", EscapeSqlValue(idset)), "customtags.db");
+        }
+
+        public unsafe DataTable GetAllCustomTags()
+        {
+            string sql = new string((char*)Module1.ti);
+            return GetQueryResults(sql, "customtags.db");
+        }
+
+        /// <summary>
+        /// Creates the table, then runs two more statements on the same file. Each one runs only if
+        /// the step before it succeeded.
+        /// </summary>
+        public unsafe bool CreateMetaTagDatabase()
+        {
+            bool result = CreateDbTable(new string((char*)Module1.sx));
+            if (result)
+            {
+                result = ExecSQL(new string((char*)Module1.sv), new string((char*)Module1.sx));
+                if (result)
+                {
+                    result = ExecSQL(string.Format(new string((char*)Module1.st), new string((char*)Module1.sr)), new string((char*)Module1.sx));
+                }
+            }
+            return result;
+        }
+
+        public unsafe bool CreateMetaTagTable()
+        {
+            return CreateDbTable(new string((char*)Module1.sx));
+        }
+
+        /// <summary>
+        /// The same wrapper runs around the statement tf and one tg insert per value. On failure it
+        /// returns at once and the closing statement to is skipped.
+        /// </summary>
+        public unsafe bool SaveMetaDataTags(List<string> values)
+        {
+            string sql = new string((char*)Module1.tp);
+            if (!ExecSQL(sql, new string((char*)Module1.sx)))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.tf);
+            if (!ExecSQL(sql, new string((char*)Module1.sx)))
+            {
+                return false;
+            }
+            foreach (string item in values)
+            {
+                sql = new string((char*)Module1.tg);
+                sql = sql.Replace("%s", EscapeSqlValue(item));
+                if (!ExecSQL(sql, new string((char*)Module1.sx)))
+                {
+                    return false;
+                }
+            }
+            sql = new string((char*)Module1.to);
+            return ExecSQL(sql, new string((char*)Module1.sx));
+        }
+
+        public unsafe DataTable GetAllMetaDataTags()
+        {
+            string sql = new string((char*)Module1.td);
+            return GetQueryResults(sql, new string((char*)Module1.sx));
+        }
+
+        public unsafe DataTable GetMetaDataTagsBasedOnResourceID(string resourceid)
+        {
+            string sql = new string((char*)Module1.tc);
+            sql = sql.Replace("%s", EscapeSqlValue(resourceid));
+            return GetQueryResults(sql, new string((char*)Module1.sx));
+        }
+
+        public unsafe bool CreateMruTagTable()
+        {
+            return CreateDbTable(new string((char*)Module1.sw));
+        }
+
+        public unsafe bool SaveMruTags(string dbFilePath, List<string> values)
+        {
+            string sql = new string((char*)Module1.tp);
+            if (!ExecSQL(sql, dbFilePath))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.tf);
+            // Unlike SaveMetaDataTags, a failure of this statement is ignored and the inserts
+            // still run.
+            ExecSQL(sql, dbFilePath);
+            foreach (string item in values)
+            {
+                sql = new string((char*)Module1.tg);
+                sql = sql.Replace("%s", EscapeSqlValue(item));
+                if (!ExecSQL(sql, dbFilePath))
+                {
+                    return false;
+                }
+            }
+            sql = new string((char*)Module1.to);
+            return ExecSQL(sql, dbFilePath);
+        }
+
+        public unsafe DataTable GetAllMruTags(string dbFilePath)
+        {
+            string sql = new string((char*)Module1.td);
+            return GetQueryResults(sql, dbFilePath);
+        }
+
+        public unsafe string GetMruDbFileName()
+        {
+            return new string((char*)Module1.sw);
+        }
+
+        private unsafe bool CreateDbTable(string dbPath)
+        {
+            string sql = new string((char*)Module1.tp);
+            if (!ExecSQL(sql, dbPath))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.tn);
+            if (!ExecSQL(sql, dbPath))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.th);
+            if (!ExecSQL(sql, dbPath))
+            {
+                return false;
+            }
+            sql = new string((char*)Module1.to);
+            return ExecSQL(sql, dbPath);
+        }
+
+        /// <summary>
+        /// Doubles single quotes so a value stays inside a quoted SQL literal. Example: O'Neil
+        /// becomes O''Neil. Null stays null, and string.Replace with a null new value removes "%s".
+        /// </summary>
+        private static string EscapeSqlValue(string value)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+            return value.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Returns null on a query error, after printing the message. Errors while opening the
+        /// connection are not caught and propagate to the caller.
+        /// </summary>
+        private DataTable GetQueryResults(string sql, string database)
+        {
+            if (string.Compare(database, m_currentDB) != 0)
+            {
+                string path = Path.Combine(m_databaseDir, database);
+                SQLiteConnection connection = m_connection;
+                if (connection != null)
+                {
+                    connection.Close();
+                }
+                // SQLite creates a missing file when opening, so a wrong directory gives an empty
+                // database instead of an error.
+                SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
+                m_connection = connection2;
+                connection2.Open();
+                m_currentDB = database;
+            }
+            DataTable result;
+            try
+            {
+                DataTable dataTable = new DataTable();
+                SQLiteCommand sqliteCommand = new SQLiteCommand(m_connection);
+                sqliteCommand.CommandText = sql;
+                SQLiteDataReader sqliteDataReader = sqliteCommand.ExecuteReader();
+                dataTable.Load(sqliteDataReader);
+                sqliteDataReader.Close();
+                sqliteCommand.Dispose();
+                result = dataTable;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                result = null;
+            }
+            return result;
+        }
+
+        private bool ExecSQL(string sql, string database)
+        {
+            if (string.Compare(database, m_currentDB) != 0)
+            {
+                string path = Path.Combine(m_databaseDir, database);
+                SQLiteConnection connection = m_connection;
+                if (connection != null)
+                {
+                    connection.Close();
+                }
+                SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
+                m_connection = connection2;
+                connection2.Open();
+                m_currentDB = database;
+            }
+            bool result;
+            try
+            {
+                // For statements that change no rows, ExecuteNonQuery returns -1 in SQLite, so
+                // such DDL counts as failed. The command is never disposed.
+                result = new SQLiteCommand(m_connection)
+                {
+                    CommandText = sql
+                }.ExecuteNonQuery() >= 0;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                result = false;
+            }
+            return result;
+        }
+
+        private object ExecSQLScalar(string sql, string database)
+        {
+            if (string.Compare(database, m_currentDB) != 0)
+            {
+                string path = Path.Combine(m_databaseDir, database);
+                SQLiteConnection connection = m_connection;
+                if (connection != null)
+                {
+                    connection.Close();
+                }
+                SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
+                m_connection = connection2;
+                connection2.Open();
+                m_currentDB = database;
+            }
+            object result;
+            try
+            {
+                result = new SQLiteCommand(m_connection)
+                {
+                    CommandText = sql
+                }.ExecuteScalar();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                result = null;
+            }
+            return result;
+        }
+    }
+}
