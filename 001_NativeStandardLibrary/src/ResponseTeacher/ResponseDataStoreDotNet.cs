@@ -518,12 +518,13 @@ namespace ResponseTeacher
             bool result;
             try
             {
-                // For statements that change no rows, ExecuteNonQuery returns -1 in SQLite, so
-                // such DDL counts as failed. The command is never disposed.
-                result = new SQLiteCommand(m_connection)
+                // Only an error fails: ExecuteNonQuery returns -1 for statements that change no
+                // rows, such as BEGIN TRANSACTION and COMMIT. The command is never disposed.
+                new SQLiteCommand(m_connection)
                 {
                     CommandText = sql
-                }.ExecuteNonQuery() >= 0;
+                }.ExecuteNonQuery();
+                result = true;
             }
             catch (Exception ex)
             {
