@@ -11,12 +11,10 @@ namespace ATL
     /// <summary>
     /// The header 16 bytes before a string's characters; nRefs counts the strings sharing them.
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, Size = 16)]
+    [StructLayout(LayoutKind.Explicit, Size = 16)]
     internal struct CStringData
     {
-        public int pStringMgr;
-        public int nDataLength;
-        public int nAllocLength;
+        [FieldOffset(12)]
         public int nRefs;
     }
 }
