@@ -33,13 +33,23 @@ namespace SMARTInkBase
             OFFICEPENERASERPOP_ENABLED
         }
 
+        private const string KeyName = "Software\\SMART Technologies\\SMART Ink";
+
+        /// <summary>
+        /// The host keeps its settings under the per-user key, so it is made when missing.
+        /// </summary>
+        static Settings()
+        {
+            Registry.CurrentUser.CreateSubKey(KeyName).Close();
+        }
+
         /// <summary>
         /// A section, when given, is a subkey of the per-user key. A missing key or value gives
         /// defaultValue.
         /// </summary>
         public static object GetSettingValue(string section, string subType, object defaultValue)
         {
-            string keyName = "Software\\SMART Technologies\\SMART Ink" + (section == null ? "" : "\\" + section);
+            string keyName = KeyName + (section == null ? "" : "\\" + section);
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(keyName))
             {
                 return key == null ? defaultValue : key.GetValue(subType, defaultValue);

@@ -41,11 +41,15 @@ namespace SMARTInkDefaultOverlay
         }
 
         /// <summary>
-        /// Attaches to the main window of the first running process of that name that has one.
+        /// Attaches to the main window of the first running process of that name that has one,
+        /// and makes the toolbar, which Initialize shows.
         /// </summary>
         public SMARTDefaultOverlay(IOverlayHelper helper, IProcessInfo processInfo, IWindowTracker windowTracker)
         {
             m_helper = helper;
+            m_toolBar = new ToolbarMain();
+            m_toolBar.SmartInkActivationChanged += mode => m_toolbar_SmartInkActivationChanged(mode);
+            m_toolBar.ContextMenuOpening += (sender, e) => HandleMenuActionRequest("closeBubble");
             foreach (Process process in Process.GetProcessesByName(processInfo.ProcessName ?? ""))
             {
                 if (m_hWndAttached == IntPtr.Zero)
@@ -75,9 +79,6 @@ namespace SMARTInkDefaultOverlay
                 Topmost = true,
                 Content = m_inkCanvas
             };
-            m_toolBar = new ToolbarMain();
-            m_toolBar.SmartInkActivationChanged += mode => m_toolbar_SmartInkActivationChanged(mode);
-            m_toolBar.ContextMenuOpening += (sender, e) => HandleMenuActionRequest("closeBubble");
             m_toolBar.ShowMode(m_overlayMode);
             m_toolBar.Show();
             m_trackTimer.Tick += (sender, e) => TrackAttachedWindow();

@@ -76,7 +76,10 @@ namespace SMARTInkToolbar.View
         {
             WindowStyle = WindowStyle.ToolWindow;
             ResizeMode = ResizeMode.NoResize;
-            SizeToContent = SizeToContent.WidthAndHeight;
+            // A set size, as the overlay places its popup from Width and Height: one row holds the
+            // check box, the tool panel and the info panel, and the title bar and two text lines.
+            Width = 1080;
+            Height = 90;
             ShowInTaskbar = false;
             Topmost = true;
             ContextMenu = new ContextMenu();
