@@ -76,8 +76,9 @@ namespace SMARTInkToolbar.View
         {
             WindowStyle = WindowStyle.ToolWindow;
             ResizeMode = ResizeMode.NoResize;
-            // A set size, as the overlay places its popup from Width and Height: one row holds the
-            // check box, the tool panel and the info panel, and the title bar and two text lines.
+            // A set size, as the overlay places its popup from Width and Height: wide enough for
+            // the check box, the tool panel and the info panel in one row, and tall enough for the
+            // title bar and two lines of text.
             Width = 1080;
             Height = 90;
             ShowInTaskbar = false;
