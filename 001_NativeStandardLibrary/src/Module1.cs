@@ -25,9 +25,10 @@ internal static unsafe partial class Module1
     internal static readonly char* tu = Wide("SELECT id, name FROM categories");
     internal static readonly char* tt = Wide("SELECT id, name FROM tags WHERE category_id = '%s'");
 
-    // the wrapper around each create and save
+    // the wrapper around each create and save; tr ends it when a step inside fails
     internal static readonly char* tp = Wide("BEGIN TRANSACTION");
     internal static readonly char* to = Wide("COMMIT");
+    internal static readonly char* tr = Wide("ROLLBACK");
 
     // customtags.db; tn must run before a file's first table is made
     internal static readonly char* tn = Wide("PRAGMA auto_vacuum = FULL");

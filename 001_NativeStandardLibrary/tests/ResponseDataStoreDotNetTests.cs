@@ -129,6 +129,7 @@ namespace ResponseTeacher.Tests
             using (Databases db = new Databases())
             {
                 ResponseDataStoreDotNet store = new ResponseDataStoreDotNet(db.Dir);
+                Assert.False(store.SaveMetaDataTags(new List<string> { "no table yet" }));
                 Assert.True(store.CreateMetaTagDatabase());
                 Assert.True(store.CreateMetaTagTable());
                 Assert.True(store.SaveMetaDataTags(new List<string> { "old" }));

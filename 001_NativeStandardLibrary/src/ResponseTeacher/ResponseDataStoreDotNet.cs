@@ -62,9 +62,9 @@ namespace ResponseTeacher
         public unsafe string GetVersion()
         {
             string sql = new string((char*)Module1.ud);
-            // Throws if the query fails (null table), returns no rows, or the first column is not
-            // a string.
-            return (string)GetQueryResults(sql, "index.db").Rows[0].ItemArray[0];
+            // Null if the query fails. Throws if it returns no rows or the first column is not a
+            // string.
+            return (string)GetQueryResults(sql, "index.db")?.Rows[0].ItemArray[0];
         }
 
         public unsafe DataTable GetAllCountries()
@@ -138,8 +138,12 @@ namespace ResponseTeacher
             // Only quotes are doubled. The comma-separated set is inserted into the SQL as is, so
             // the template decides how it is read.
             sql = sql.Replace("%s", EscapeSqlValue(gradeIntSet));
-            // A failed query returns null, so Rows here would throw.
+            // A failed query returns null, and so does this method.
             DataTable queryResults = GetQueryResults(sql, database);
+            if (queryResults == null)
+            {
+                return null;
+            }
             List<string> list = new List<string>();
             int rowIndex = 0;
             if (queryResults.Rows.Count > 0)
@@ -259,11 +263,13 @@ namespace ResponseTeacher
             sql = new string((char*)Module1.tn);
             if (!ExecSQL(sql, "customtags.db"))
             {
+                ExecSQL(new string((char*)Module1.tr), "customtags.db");
                 return false;
             }
             sql = new string((char*)Module1.tm);
             if (!ExecSQL(sql, "customtags.db"))
             {
+                ExecSQL(new string((char*)Module1.tr), "customtags.db");
                 return false;
             }
             sql = new string((char*)Module1.to);
@@ -345,7 +351,8 @@ namespace ResponseTeacher
 
         /// <summary>
         /// The same wrapper runs around the statement tf and one tg insert per value. On failure it
-        /// returns at once and the closing statement to is skipped.
+        /// rolls the wrapper back with tr and returns at once, and the closing statement to is
+        /// skipped.
         /// </summary>
         public unsafe bool SaveMetaDataTags(List<string> values)
         {
@@ -357,6 +364,7 @@ namespace ResponseTeacher
             sql = new string((char*)Module1.tf);
             if (!ExecSQL(sql, new string((char*)Module1.sx)))
             {
+                ExecSQL(new string((char*)Module1.tr), new string((char*)Module1.sx));
                 return false;
             }
             foreach (string item in values)
@@ -365,6 +373,7 @@ namespace ResponseTeacher
                 sql = sql.Replace("%s", EscapeSqlValue(item));
                 if (!ExecSQL(sql, new string((char*)Module1.sx)))
                 {
+                    ExecSQL(new string((char*)Module1.tr), new string((char*)Module1.sx));
                     return false;
                 }
             }
@@ -407,6 +416,7 @@ namespace ResponseTeacher
                 sql = sql.Replace("%s", EscapeSqlValue(item));
                 if (!ExecSQL(sql, dbFilePath))
                 {
+                    ExecSQL(new string((char*)Module1.tr), dbFilePath);
                     return false;
                 }
             }
@@ -435,11 +445,13 @@ namespace ResponseTeacher
             sql = new string((char*)Module1.tn);
             if (!ExecSQL(sql, dbPath))
             {
+                ExecSQL(new string((char*)Module1.tr), dbPath);
                 return false;
             }
             sql = new string((char*)Module1.th);
             if (!ExecSQL(sql, dbPath))
             {
+                ExecSQL(new string((char*)Module1.tr), dbPath);
                 return false;
             }
             sql = new string((char*)Module1.to);
@@ -473,6 +485,7 @@ namespace ResponseTeacher
                 {
                     connection.Close();
                 }
+                m_currentDB = "";
                 // SQLite creates a missing file when opening, so a wrong directory gives an empty
                 // database instead of an error.
                 SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
@@ -484,12 +497,14 @@ namespace ResponseTeacher
             try
             {
                 DataTable dataTable = new DataTable();
-                SQLiteCommand sqliteCommand = new SQLiteCommand(m_connection);
-                sqliteCommand.CommandText = sql;
-                SQLiteDataReader sqliteDataReader = sqliteCommand.ExecuteReader();
-                dataTable.Load(sqliteDataReader);
-                sqliteDataReader.Close();
-                sqliteCommand.Dispose();
+                using (SQLiteCommand sqliteCommand = new SQLiteCommand(m_connection))
+                {
+                    sqliteCommand.CommandText = sql;
+                    using (SQLiteDataReader sqliteDataReader = sqliteCommand.ExecuteReader())
+                    {
+                        dataTable.Load(sqliteDataReader);
+                    }
+                }
                 result = dataTable;
             }
             catch (Exception ex)
@@ -510,6 +525,7 @@ namespace ResponseTeacher
                 {
                     connection.Close();
                 }
+                m_currentDB = "";
                 SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
                 m_connection = connection2;
                 connection2.Open();
@@ -519,11 +535,11 @@ namespace ResponseTeacher
             try
             {
                 // Only an error fails: ExecuteNonQuery returns -1 for statements that change no
-                // rows, such as BEGIN TRANSACTION and COMMIT. The command is never disposed.
-                new SQLiteCommand(m_connection)
+                // rows, such as BEGIN TRANSACTION and COMMIT.
+                using (SQLiteCommand sqliteCommand = new SQLiteCommand(m_connection) { CommandText = sql })
                 {
-                    CommandText = sql
-                }.ExecuteNonQuery();
+                    sqliteCommand.ExecuteNonQuery();
+                }
                 result = true;
             }
             catch (Exception ex)
@@ -544,6 +560,7 @@ namespace ResponseTeacher
                 {
                     connection.Close();
                 }
+                m_currentDB = "";
                 SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
                 m_connection = connection2;
                 connection2.Open();
@@ -552,10 +569,10 @@ namespace ResponseTeacher
             object result;
             try
             {
-                result = new SQLiteCommand(m_connection)
+                using (SQLiteCommand sqliteCommand = new SQLiteCommand(m_connection) { CommandText = sql })
                 {
-                    CommandText = sql
-                }.ExecuteScalar();
+                    result = sqliteCommand.ExecuteScalar();
+                }
             }
             catch (Exception ex)
             {
