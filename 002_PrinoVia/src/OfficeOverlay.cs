@@ -943,10 +943,10 @@ namespace PrinoVia
                                 case System.Windows.Controls.Dock.Bottom:
                                     p.Target = new Point(m_toolBar.Left + ((m_toolBar.Width) * 3) / 4, m_toolBar.Top + (m_toolBar.Height / 2));
                                     p.Left = m_toolBar.Left + (((m_toolBar.Width) * 3) / 4) - (p.Width / 2);
-                                    p.Top = m_toolBar.Top - m_toolBar.Height - p.Height;
+                                    p.Top = m_toolBar.Top - p.Height;
                                     break;
                                 case System.Windows.Controls.Dock.Left:
-                                    p.Target = new Point(m_toolBar.Left + ((m_toolBar.Width) * 3) / 4, m_toolBar.Top + (m_toolBar.Height / 2));
+                                    p.Target = new Point(m_toolBar.Left + (m_toolBar.Width / 2), m_toolBar.Top + (((m_toolBar.Height) / 4) * 3));
                                     p.Left = m_toolBar.Left + m_toolBar.Width + 10;
                                     p.Top = (m_toolBar.Top + ((m_toolBar.Height * 3) / 4) - (p.Height / 2));
                                     break;
@@ -959,6 +959,7 @@ namespace PrinoVia
                             p.StartTimer();
                             ad.SetValue(Settings.OFFICE_UPGRADE_WARNING_SHOWN, 1);
                         }
+                        ad.Close();
                     }
                 }
             }

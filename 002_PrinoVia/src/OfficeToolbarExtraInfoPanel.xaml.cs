@@ -60,7 +60,7 @@ namespace PrinoVia
                     FontFamily = new FontFamily("MS Gothic");
                     break;
                 case "ko":
-                    FontFamily = new FontFamily("Gulium");
+                    FontFamily = new FontFamily("Gulim");
                     break;
                 default:
                     break;

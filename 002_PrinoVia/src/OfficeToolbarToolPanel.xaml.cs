@@ -54,7 +54,7 @@ namespace PrinoVia
                     FontFamily = new FontFamily("MS Gothic");
                     break;
                 case "ko":
-                    FontFamily = new FontFamily("Gulium");
+                    FontFamily = new FontFamily("Gulim");
                     break;
                 // French only moves the tool panel and the message down by 5 and pads the message
                 // by 22 on each side; the font stays the default.
