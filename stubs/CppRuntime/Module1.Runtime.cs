@@ -25,7 +25,7 @@ internal static unsafe partial class Module1
     /// Copies count characters of source, from start on and no further than its end, into a
     /// destination that holds no heap buffer: inline below 16 bytes, else in a new buffer.
     /// </summary>
-    internal static void abg(NativeStringStorage* destination, NativeStringStorage* source, uint start, uint count)
+    internal static void assign(NativeStringStorage* destination, NativeStringStorage* source, uint start, uint count)
     {
         uint length = *(uint*)((byte*)source + 16);
         if (start > length)
@@ -47,7 +47,7 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>
-    /// Frees a buffer that abg allocated.
+    /// Frees a buffer that assign allocated.
     /// </summary>
     internal static void delete(int pointer)
     {
@@ -57,7 +57,7 @@ internal static unsafe partial class Module1
     /// <summary>
     /// Shares the characters behind a header with one more string and returns the same header.
     /// </summary>
-    internal static ATL.CStringData* ach(int header)
+    internal static ATL.CStringData* CloneData(int header)
     {
         ATL.CStringData* data = (ATL.CStringData*)header;
         Interlocked.Increment(ref data->nRefs);

@@ -8,12 +8,12 @@ namespace ATL
     internal struct NativeStringHandle
     {
         /// <summary>
-        /// The source handle points 16 bytes past its header. The header goes to Module1.ach, and
-        /// the destination gets the returned header plus 16.
+        /// The source handle points 16 bytes past its header. The header goes to Module1.CloneData,
+        /// and the destination gets the returned header plus 16.
         /// </summary>
         public static unsafe void AssignDataPointer(NativeStringHandle* destination, NativeStringHandle* source)
         {
-            CStringData* data = Module1.ach(*(int*)source - 16);
+            CStringData* data = Module1.CloneData(*(int*)source - 16);
             *(int*)destination = (int)((byte*)data + 16);
         }
     }

@@ -9,14 +9,14 @@ namespace NativeStandardLibrary
     {
         /// <summary>
         /// Resets the destination to an empty state (capacity 15, length 0, leading zero byte) and
-        /// then copies the whole source through Module1.abg, with start 0 and count uint.MaxValue.
+        /// then copies the whole source through Module1.assign, with start 0 and count uint.MaxValue.
         /// </summary>
         public static unsafe void InitializeFrom(NativeStringStorage* destination, NativeStringStorage* source)
         {
             *(int*)((byte*)destination + 20) = 15;
             *(int*)((byte*)destination + 16) = 0;
             *(sbyte*)destination = 0;
-            Module1.abg(destination, source, 0u, uint.MaxValue);
+            Module1.assign(destination, source, 0u, uint.MaxValue);
         }
 
         public static unsafe void ReleaseBuffer(NativeStringStorage* storage)

@@ -61,7 +61,7 @@ namespace ResponseTeacher
 
         public unsafe string GetVersion()
         {
-            string sql = new string((char*)Module1.ud);
+            string sql = new string(Module1.SelectVersion);
             // Null if the query fails. Throws if it returns no rows or the first column is not a
             // string.
             return (string)GetQueryResults(sql, "index.db")?.Rows[0].ItemArray[0];
@@ -69,20 +69,20 @@ namespace ResponseTeacher
 
         public unsafe DataTable GetAllCountries()
         {
-            string sql = new string((char*)Module1.uc);
+            string sql = new string(Module1.SelectCountries);
             return GetQueryResults(sql, "index.db");
         }
 
         public unsafe DataTable GetCountryId(string countryCode)
         {
-            string sql = new string((char*)Module1.ub);
+            string sql = new string(Module1.SelectCountryIdByCode);
             sql = sql.Replace("%s", EscapeSqlValue(countryCode));
             return GetQueryResults(sql, "index.db");
         }
 
         public unsafe DataTable GetAuthorityBasedOnCountryID(string countryID)
         {
-            string sql = new string((char*)Module1.ua);
+            string sql = new string(Module1.SelectAuthoritiesOfCountry);
             sql = sql.Replace("%s", EscapeSqlValue(countryID));
             return GetQueryResults(sql, "index.db");
         }
@@ -93,7 +93,7 @@ namespace ResponseTeacher
         /// </summary>
         public unsafe DataTable GetCurriculumBasedOnCountryIDAuthorityName(string countryID, string authorityName)
         {
-            string template = new string((char*)Module1.tz);
+            string template = new string(Module1.SelectCurriculaOfAuthority);
             string sql = "";
             int argumentIndex = 0;
             int i = 0;
@@ -124,7 +124,7 @@ namespace ResponseTeacher
 
         public unsafe DataTable GetAllGrades(string database)
         {
-            string sql = new string((char*)Module1.ty);
+            string sql = new string(Module1.SelectGrades);
             return GetQueryResults(sql, database);
         }
 
@@ -134,7 +134,7 @@ namespace ResponseTeacher
         /// </summary>
         public unsafe DataTable GetAllSubjects(string database, string gradeIntSet)
         {
-            string sql = new string((char*)Module1.tw);
+            string sql = new string(Module1.SelectSubjectIdsOfGrades);
             // Only quotes are doubled. The comma-separated set is inserted into the SQL as is, so
             // the template decides how it is read.
             sql = sql.Replace("%s", EscapeSqlValue(gradeIntSet));
@@ -187,26 +187,26 @@ namespace ResponseTeacher
                 }
                 while (listIndex < list.Count);
             }
-            string subjectSql = new string((char*)Module1.tv);
+            string subjectSql = new string(Module1.SelectSubjectsById);
             subjectSql = subjectSql.Replace("%s", EscapeSqlValue(subjectList));
             return GetQueryResults(subjectSql, database);
         }
 
         public unsafe DataTable GetAllSubjects(string database)
         {
-            string sql = new string((char*)Module1.tx);
+            string sql = new string(Module1.SelectSubjects);
             return GetQueryResults(sql, database);
         }
 
         public unsafe DataTable GetAllExtensionCateogries()
         {
-            string sql = new string((char*)Module1.tu);
+            string sql = new string(Module1.SelectCategories);
             return GetQueryResults(sql, "extension.db");
         }
 
         public unsafe DataTable GetTagsBasedOnCategoryID(string categoryID)
         {
-            string sql = new string((char*)Module1.tt);
+            string sql = new string(Module1.SelectTagsOfCategory);
             sql = sql.Replace("%s", EscapeSqlValue(categoryID));
             return GetQueryResults(sql, "extension.db");
         }
@@ -217,7 +217,7 @@ namespace ResponseTeacher
         /// </summary>
         public unsafe DataTable GetStandardsOnSubjects(string database, string maxGrade, string minGrade, string subjectIDList)
         {
-            string template = new string((char*)Module1.tq);
+            string template = new string(Module1.SelectStandards);
             string sql = "";
             int argumentIndex = 0;
             int i = 0;
@@ -250,29 +250,30 @@ namespace ResponseTeacher
         }
 
         /// <summary>
-        /// Runs four statements in order and stops at the first failure. The first and last (tp and
-        /// to) wrap the middle ones, the same pair as in SaveMetaDataTags and CreateDbTable.
+        /// Runs four statements in order and stops at the first failure. The first and last
+        /// (BeginTransaction and Commit) wrap the middle ones, the same pair as in SaveMetaDataTags
+        /// and CreateDbTable.
         /// </summary>
         public unsafe bool CreateCustomTagsTable()
         {
-            string sql = new string((char*)Module1.tp);
+            string sql = new string(Module1.BeginTransaction);
             if (!ExecSQL(sql, "customtags.db"))
             {
                 return false;
             }
-            sql = new string((char*)Module1.tn);
+            sql = new string(Module1.AutoVacuumFull);
             if (!ExecSQL(sql, "customtags.db"))
             {
-                ExecSQL(new string((char*)Module1.tr), "customtags.db");
+                ExecSQL(new string(Module1.Rollback), "customtags.db");
                 return false;
             }
-            sql = new string((char*)Module1.tm);
+            sql = new string(Module1.CreateCustomTagsTable);
             if (!ExecSQL(sql, "customtags.db"))
             {
-                ExecSQL(new string((char*)Module1.tr), "customtags.db");
+                ExecSQL(new string(Module1.Rollback), "customtags.db");
                 return false;
             }
-            sql = new string((char*)Module1.to);
+            sql = new string(Module1.Commit);
             if (ExecSQL(sql, "customtags.db"))
             {
                 return true;
@@ -286,7 +287,7 @@ namespace ResponseTeacher
         /// </summary>
         public unsafe bool UpdateCustomTag(string id, string description)
         {
-            string template = new string((char*)Module1.tk);
+            string template = new string(Module1.InsertOrReplaceCustomTag);
             string sql = "";
             int argumentIndex = 0;
             int i = 0;
@@ -316,13 +317,13 @@ namespace ResponseTeacher
 
         public unsafe bool DeleteCustomTag(string idset)
         {
-            string sql = new string((char*)Module1.tj);
+            string sql = new string(Module1.DeleteCustomTags);
             return ExecSQL(sql.Replace("%s", EscapeSqlValue(idset)), "customtags.db");
         }
 
         public unsafe DataTable GetAllCustomTags()
         {
-            string sql = new string((char*)Module1.ti);
+            string sql = new string(Module1.SelectCustomTags);
             return GetQueryResults(sql, "customtags.db");
         }
 
@@ -332,13 +333,13 @@ namespace ResponseTeacher
         /// </summary>
         public unsafe bool CreateMetaTagDatabase()
         {
-            bool result = CreateDbTable(new string((char*)Module1.sx));
+            bool result = CreateDbTable(new string(Module1.MetaDataTagsFile));
             if (result)
             {
-                result = ExecSQL(new string((char*)Module1.sv), new string((char*)Module1.sx));
+                result = ExecSQL(new string(Module1.CreateResourceTagsTable), new string(Module1.MetaDataTagsFile));
                 if (result)
                 {
-                    result = ExecSQL(string.Format(new string((char*)Module1.st), new string((char*)Module1.sr)), new string((char*)Module1.sx));
+                    result = ExecSQL(string.Format(new string(Module1.CreateResourceTagsIndex), new string(Module1.ResourceTagsIndexName)), new string(Module1.MetaDataTagsFile));
                 }
             }
             return result;
@@ -346,115 +347,115 @@ namespace ResponseTeacher
 
         public unsafe bool CreateMetaTagTable()
         {
-            return CreateDbTable(new string((char*)Module1.sx));
+            return CreateDbTable(new string(Module1.MetaDataTagsFile));
         }
 
         /// <summary>
-        /// The same wrapper runs around the statement tf and one tg insert per value. On failure it
-        /// rolls the wrapper back with tr and returns at once, and the closing statement to is
-        /// skipped.
+        /// The same wrapper runs around the statement DeleteTags and one InsertTag per value. On
+        /// failure it rolls the wrapper back with Rollback and returns at once, and the closing
+        /// Commit is skipped.
         /// </summary>
         public unsafe bool SaveMetaDataTags(List<string> values)
         {
-            string sql = new string((char*)Module1.tp);
-            if (!ExecSQL(sql, new string((char*)Module1.sx)))
+            string sql = new string(Module1.BeginTransaction);
+            if (!ExecSQL(sql, new string(Module1.MetaDataTagsFile)))
             {
                 return false;
             }
-            sql = new string((char*)Module1.tf);
-            if (!ExecSQL(sql, new string((char*)Module1.sx)))
+            sql = new string(Module1.DeleteTags);
+            if (!ExecSQL(sql, new string(Module1.MetaDataTagsFile)))
             {
-                ExecSQL(new string((char*)Module1.tr), new string((char*)Module1.sx));
+                ExecSQL(new string(Module1.Rollback), new string(Module1.MetaDataTagsFile));
                 return false;
             }
             foreach (string item in values)
             {
-                sql = new string((char*)Module1.tg);
+                sql = new string(Module1.InsertTag);
                 sql = sql.Replace("%s", EscapeSqlValue(item));
-                if (!ExecSQL(sql, new string((char*)Module1.sx)))
+                if (!ExecSQL(sql, new string(Module1.MetaDataTagsFile)))
                 {
-                    ExecSQL(new string((char*)Module1.tr), new string((char*)Module1.sx));
+                    ExecSQL(new string(Module1.Rollback), new string(Module1.MetaDataTagsFile));
                     return false;
                 }
             }
-            sql = new string((char*)Module1.to);
-            return ExecSQL(sql, new string((char*)Module1.sx));
+            sql = new string(Module1.Commit);
+            return ExecSQL(sql, new string(Module1.MetaDataTagsFile));
         }
 
         public unsafe DataTable GetAllMetaDataTags()
         {
-            string sql = new string((char*)Module1.td);
-            return GetQueryResults(sql, new string((char*)Module1.sx));
+            string sql = new string(Module1.SelectTags);
+            return GetQueryResults(sql, new string(Module1.MetaDataTagsFile));
         }
 
         public unsafe DataTable GetMetaDataTagsBasedOnResourceID(string resourceid)
         {
-            string sql = new string((char*)Module1.tc);
+            string sql = new string(Module1.SelectTagsOfResource);
             sql = sql.Replace("%s", EscapeSqlValue(resourceid));
-            return GetQueryResults(sql, new string((char*)Module1.sx));
+            return GetQueryResults(sql, new string(Module1.MetaDataTagsFile));
         }
 
         public unsafe bool CreateMruTagTable()
         {
-            return CreateDbTable(new string((char*)Module1.sw));
+            return CreateDbTable(new string(Module1.MruTagsFile));
         }
 
         public unsafe bool SaveMruTags(string dbFilePath, List<string> values)
         {
-            string sql = new string((char*)Module1.tp);
+            string sql = new string(Module1.BeginTransaction);
             if (!ExecSQL(sql, dbFilePath))
             {
                 return false;
             }
-            sql = new string((char*)Module1.tf);
+            sql = new string(Module1.DeleteTags);
             // Unlike SaveMetaDataTags, a failure of this statement is ignored and the inserts
             // still run.
             ExecSQL(sql, dbFilePath);
             foreach (string item in values)
             {
-                sql = new string((char*)Module1.tg);
+                sql = new string(Module1.InsertTag);
                 sql = sql.Replace("%s", EscapeSqlValue(item));
                 if (!ExecSQL(sql, dbFilePath))
                 {
-                    ExecSQL(new string((char*)Module1.tr), dbFilePath);
+                    ExecSQL(new string(Module1.Rollback), dbFilePath);
                     return false;
                 }
             }
-            sql = new string((char*)Module1.to);
+            sql = new string(Module1.Commit);
             return ExecSQL(sql, dbFilePath);
         }
 
         public unsafe DataTable GetAllMruTags(string dbFilePath)
         {
-            string sql = new string((char*)Module1.td);
+            string sql = new string(Module1.SelectTags);
             return GetQueryResults(sql, dbFilePath);
         }
 
         public unsafe string GetMruDbFileName()
         {
-            return new string((char*)Module1.sw);
+            return new string(Module1.MruTagsFile);
         }
 
         private unsafe bool CreateDbTable(string dbPath)
         {
-            string sql = new string((char*)Module1.tp);
+            string sql = new string(Module1.BeginTransaction);
             if (!ExecSQL(sql, dbPath))
             {
                 return false;
             }
-            sql = new string((char*)Module1.tn);
+            sql = new string(Module1.AutoVacuumFull);
             if (!ExecSQL(sql, dbPath))
             {
-                ExecSQL(new string((char*)Module1.tr), dbPath);
+                ExecSQL(new string(Module1.Rollback), dbPath);
                 return false;
             }
-            sql = new string((char*)Module1.th);
+            sql = new string(Module1.CreateTagsTable);
             if (!ExecSQL(sql, dbPath))
             {
-                ExecSQL(new string((char*)Module1.tr), dbPath);
+                ExecSQL(new string(Module1.Rollback), dbPath);
                 return false;
             }
-            sql = new string((char*)Module1.to);
+            sql = new string(Module1.Commit);
             return ExecSQL(sql, dbPath);
         }
 
