@@ -51,10 +51,9 @@ namespace ResponseTeacher
         /// </summary>
         public void CloseConnection()
         {
-            SQLiteConnection sqliteConnection = m_connection;
-            if (sqliteConnection != null)
+            if (m_connection != null)
             {
-                sqliteConnection.Close();
+                m_connection.Close();
                 m_currentDB = "";
             }
         }
@@ -145,47 +144,28 @@ namespace ResponseTeacher
                 return null;
             }
             List<string> list = new List<string>();
-            int rowIndex = 0;
-            if (queryResults.Rows.Count > 0)
+            for (int rowIndex = 0; rowIndex < queryResults.Rows.Count; rowIndex++)
             {
-                do
+                string[] array = ((string)queryResults.Rows[rowIndex].ItemArray[0]).Split(new char[] { ',' });
+                foreach (string subject in array)
                 {
-                    string[] array = ((string)queryResults.Rows[rowIndex].ItemArray[0]).Split(new char[] { ',' });
-                    int i = 0;
-                    if (array.Length > 0)
+                    // Empty entries, such as from "a,,b" or a trailing comma, are dropped.
+                    // Duplicates keep their first position.
+                    if (subject.Length > 0 && !list.Contains(subject))
                     {
-                        do
-                        {
-                            string subject = array[i];
-                            // Empty entries, such as from "a,,b" or a trailing comma, are dropped.
-                            // Duplicates keep their first position.
-                            if (subject.Length > 0 && !list.Contains(subject))
-                            {
-                                list.Add(subject);
-                            }
-                            i++;
-                        }
-                        while (i < array.Length);
+                        list.Add(subject);
                     }
-                    rowIndex++;
                 }
-                while (rowIndex < queryResults.Rows.Count);
             }
             // Example: rows "1,2" and "2,3," give "1,2,3". No rows give an empty string.
             string subjectList = "";
-            int listIndex = 0;
-            if (list.Count > 0)
+            for (int listIndex = 0; listIndex < list.Count; listIndex++)
             {
-                do
+                subjectList += list[listIndex];
+                if (listIndex < list.Count - 1)
                 {
-                    subjectList += list[listIndex];
-                    if (listIndex < list.Count - 1)
-                    {
-                        subjectList += ",";
-                    }
-                    listIndex++;
+                    subjectList += ",";
                 }
-                while (listIndex < list.Count);
             }
             string subjectSql = new string(Module1.SelectSubjectsById);
             subjectSql = subjectSql.Replace("%s", EscapeSqlValue(subjectList));
@@ -481,20 +461,17 @@ namespace ResponseTeacher
             if (string.Compare(database, m_currentDB) != 0)
             {
                 string path = Path.Combine(m_databaseDir, database);
-                SQLiteConnection connection = m_connection;
-                if (connection != null)
+                if (m_connection != null)
                 {
-                    connection.Close();
+                    m_connection.Close();
                 }
                 m_currentDB = "";
                 // SQLite creates a missing file when opening, so a wrong directory gives an empty
                 // database instead of an error.
-                SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
-                m_connection = connection2;
-                connection2.Open();
+                m_connection = new SQLiteConnection("Data Source =" + path);
+                m_connection.Open();
                 m_currentDB = database;
             }
-            DataTable result;
             try
             {
                 DataTable dataTable = new DataTable();
@@ -506,14 +483,13 @@ namespace ResponseTeacher
                         dataTable.Load(sqliteDataReader);
                     }
                 }
-                result = dataTable;
+                return dataTable;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                result = null;
+                return null;
             }
-            return result;
         }
 
         private bool ExecSQL(string sql, string database)
@@ -521,18 +497,15 @@ namespace ResponseTeacher
             if (string.Compare(database, m_currentDB) != 0)
             {
                 string path = Path.Combine(m_databaseDir, database);
-                SQLiteConnection connection = m_connection;
-                if (connection != null)
+                if (m_connection != null)
                 {
-                    connection.Close();
+                    m_connection.Close();
                 }
                 m_currentDB = "";
-                SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
-                m_connection = connection2;
-                connection2.Open();
+                m_connection = new SQLiteConnection("Data Source =" + path);
+                m_connection.Open();
                 m_currentDB = database;
             }
-            bool result;
             try
             {
                 // Only an error fails: ExecuteNonQuery returns -1 for statements that change no
@@ -541,14 +514,13 @@ namespace ResponseTeacher
                 {
                     sqliteCommand.ExecuteNonQuery();
                 }
-                result = true;
+                return true;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                result = false;
+                return false;
             }
-            return result;
         }
 
         private object ExecSQLScalar(string sql, string database)
@@ -556,31 +528,27 @@ namespace ResponseTeacher
             if (string.Compare(database, m_currentDB) != 0)
             {
                 string path = Path.Combine(m_databaseDir, database);
-                SQLiteConnection connection = m_connection;
-                if (connection != null)
+                if (m_connection != null)
                 {
-                    connection.Close();
+                    m_connection.Close();
                 }
                 m_currentDB = "";
-                SQLiteConnection connection2 = new SQLiteConnection("Data Source =" + path);
-                m_connection = connection2;
-                connection2.Open();
+                m_connection = new SQLiteConnection("Data Source =" + path);
+                m_connection.Open();
                 m_currentDB = database;
             }
-            object result;
             try
             {
                 using (SQLiteCommand sqliteCommand = new SQLiteCommand(m_connection) { CommandText = sql })
                 {
-                    result = sqliteCommand.ExecuteScalar();
+                    return sqliteCommand.ExecuteScalar();
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
-                result = null;
+                return null;
             }
-            return result;
         }
     }
 }
