@@ -664,11 +664,11 @@ namespace PrinoVia
                 // The bubble counts as visible only if the top-level window under all four points
                 // is the attached window. Any covering window keeps the bubble hidden.
                 bool bUpperLeft = PointInWindow(upperLeftBound, m_hWndAttached);
-                bool bupperright = PointInWindow(upperRightBound, m_hWndAttached);
-                bool bLowerRight = PointInWindow(lowerLeftBound, m_hWndAttached);
-                bool bLowerLeft = PointInWindow(lowerRightBound, m_hWndAttached);
+                bool bUpperRight = PointInWindow(upperRightBound, m_hWndAttached);
+                bool bLowerLeft = PointInWindow(lowerLeftBound, m_hWndAttached);
+                bool bLowerRight = PointInWindow(lowerRightBound, m_hWndAttached);
 
-                if (bUpperLeft && bupperright && bLowerRight && bLowerLeft)//then we're good to show the window
+                if (bUpperLeft && bUpperRight && bLowerLeft && bLowerRight)//then we're good to show the window
                 {
                     m_notiBubble.Opacity = 1;
                     m_notiBubble.Visibility = System.Windows.Visibility.Visible;
@@ -685,8 +685,6 @@ namespace PrinoVia
         {
             System.Drawing.Point ptn = new System.Drawing.Point((int)pt.X, (int)pt.Y);
             IntPtr hWndFromPoint = NativeInterop.GetInstance().WindowFromPoint(ptn);
-            int intHwndPtr = hWndPtr.ToInt32();
-            int intFVHWndPtr = GetTopLevelParent(hWndFromPoint);
 
             // This compares against the root of the parent chain, so a point over a child control
             // of the attached window still counts as inside it.

@@ -86,7 +86,7 @@ namespace PrinoVia
         {
             set
             {
-                // Stored but not read by any of the shown code.
+                // Stored but not read here.
                 _requestHandler = value;
             }
         }
